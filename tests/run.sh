@@ -17,7 +17,7 @@ done <<TABLE
 1 http://arena.example.org/
 1 https://127.0.0.1/
 1 https://arena.example.org/path
-1 https://arena.example.org/$(printf 'a%.0s' {1..500})
+1 https://$(printf 'a%.0s' {1..500}).trycloudflare.com/#club=${token}_
 1
 TABLE
 # Launch mode: the stamped URL is handed to the shell unchanged.
