@@ -32,14 +32,14 @@ internal static class PortableGuest
             Uri uri;
             // An ordinary invite must be a bare https DNS host with no path, query, fragment or
             // user info. Quick-tunnel hosts are excluded here.
-            var compatibleValid = Uri.TryCreate(inviteUrl, UriKind.Absolute, out uri) &&
+            var ordinaryValid = Uri.TryCreate(inviteUrl, UriKind.Absolute, out uri) &&
                 uri.Scheme == "https" && uri.HostNameType == UriHostNameType.Dns && uri.Host.Contains(".") &&
                 !uri.IsLoopback && !uri.Host.EndsWith(".trycloudflare.com", StringComparison.OrdinalIgnoreCase) &&
                 uri.UserInfo.Length == 0 && uri.AbsolutePath == "/" && uri.Query.Length == 0 && uri.Fragment.Length == 0;
             // Quick-tunnel hosts are accepted only in this exact form, with a 43-character club
             // token in the fragment.
-            var namedHostnameValid = Regex.IsMatch(inviteUrl, "\\Ahttps://[a-z0-9-]+\\.trycloudflare\\.com/#club=[A-Za-z0-9_-]{43}\\z");
-            if (!compatibleValid && !namedHostnameValid)
+            var quickTunnelValid = Regex.IsMatch(inviteUrl, "\\Ahttps://[a-z0-9-]+\\.trycloudflare\\.com/#club=[A-Za-z0-9_-]{43}\\z");
+            if (!ordinaryValid && !quickTunnelValid)
                 throw new InvalidDataException();
             // Check-only mode exits before opening the browser.
             if (args.Length == 1 && args[0] == "--verify-invite") return 0;
